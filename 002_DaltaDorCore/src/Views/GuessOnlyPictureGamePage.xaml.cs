@@ -110,7 +110,7 @@ namespace DaltaDor.Core.Views
         private void Localize(OptionGameType type)
         {
             var localizer = DependencyService.Get<ILocalizer>();
-            Title = localizer.GetString("GuessPictureGamePage.PartShapeTitle");
+            Title = localizer.GetString($"GuessPictureGamePage.{type}Title");
             LabelScoreDescription.Text = localizer.GetString("GuessPictureGamePage.LabelScoreDescription");
         }
 

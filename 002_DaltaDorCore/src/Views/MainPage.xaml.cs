@@ -137,7 +137,7 @@ namespace DaltaDor.Core.Views {
         private bool IsSkipAdPage(Page rootPage) {
             // Any page that is not a game or finish screen returns true, so menu screens neither
             // advance the counter nor show a prompt or ad.
-            if (typeof(GuessPictureGamePage) != rootPage.GetType() &&
+            if (typeof(GuessOnlyPictureGamePage) != rootPage.GetType() &&
                 typeof(GuessWordGamePage) != rootPage.GetType() &&
                 typeof(CalculatePage) != rootPage.GetType() &&
                 typeof(ClickWordGamePage) != rootPage.GetType() &&

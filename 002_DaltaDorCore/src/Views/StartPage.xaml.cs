@@ -118,11 +118,11 @@ namespace DaltaDor.Core.Views
             
             // Stays null for an unmatched sender, so nothing is navigated.
             ContentPage page = null;
-            if (button == ButtonMemorizePicture)    page = new GuessPictureGamePage(OptionGameType.Picture);
+            if (button == ButtonMemorizePicture)    page = new GuessOnlyPictureGamePage(OptionGameType.Picture);
             if (button == ButtonMemorizeWord)       page = new GuessWordGamePage(OptionGameType.Word);
             if (button == ButtonMemorizeNumber)     page = new GuessWordGamePage(OptionGameType.Number);
             if (button == ButtonMemorizePartShape)  page = new GuessOnlyPictureGamePage(OptionGameType.PartShape);
-            if (button == ButtonFindPairs)          page = new GuessPictureGamePage(OptionGameType.Pair);
+            if (button == ButtonFindPairs)          page = new GuessOnlyPictureGamePage(OptionGameType.Pair);
             if (button == ButtonCalculateFormulas)  page = new CalculatePage();
             if (button == ButtonGuessPuzzle)        page = new GuessPuzzlePage();
             if (button == ButtonFindNumber)         page = new ClickWordGamePage(OptionGameType.FindNumber);

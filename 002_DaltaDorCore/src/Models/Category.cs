@@ -1,0 +1,7 @@
+namespace DaltaDor.Core.Models
+{
+    public class Category
+    {
+        public int CategoryId { get; set; }
+    }
+}

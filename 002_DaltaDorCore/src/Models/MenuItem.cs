@@ -1,0 +1,11 @@
+namespace DaltaDor.Core.Models
+{
+    public class MenuItem
+    {
+        public string Id { get; set; }
+
+        public string Title { get; set; }
+
+        public string ImageUrl { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace DaltaDor.Core.Models
+{
+    public enum OptionGameType
+    {
+        Picture,
+        Word,
+        Number,
+        PartShape,
+        Pair,
+        FindNumber,
+        NumberOrder,
+        FindRedundant
+    }
+}

@@ -1,0 +1,10 @@
+namespace DaltaDor.Core.ViewModels
+{
+    public enum WordState
+    {
+        Default,
+        Correct,
+        Incorrect,
+        Pair
+    }
+}
