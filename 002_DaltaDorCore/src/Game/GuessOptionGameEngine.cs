@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using DaltaDor.Core.Models;
 using DaltaDor.Core.Services;
 using DaltaDor.Core.Services.Repositories;
@@ -205,18 +204,19 @@ namespace DaltaDor.Core.Game
 
         private void HideIncorrect()
         {
-            Task.Run(
-                () =>
+            // A timer, not a sleeping task: it holds no pool thread for the second (taps in quick
+            // succession starved the pool and delayed the hiding by many seconds) and calls back
+            // on the main thread, where the bound options may change.
+            Device.StartTimer(TimeSpan.FromSeconds(1), () =>
+            {
+                var step = _currentStep;
+                if (step != null)
                 {
-                    System.Threading.Thread.Sleep(1000);
-
-                    var step = _currentStep;
-                    if (step == null)
-                        return;
-
                     foreach (var option in step.Options.Where(option => option.State == WordState.Incorrect))
                         HideOption(option);
-                });
+                }
+                return false;
+            });
         }
 
         private void ShowOption(OptionViewModel option, WordState state)
