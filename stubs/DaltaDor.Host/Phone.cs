@@ -1,6 +1,7 @@
 // Stand-in for the phone itself: starts the app as Xamarin.Forms' Android platform would (its
-// services, a main thread) and does a renderer's part for the pages it shows: enables them, lays
-// the main page out to the screen and sends Appearing/Disappearing as the Detail page changes.
+// services, a main thread) and does a renderer's part for the pages it shows: enables them and
+// every view in them (also those added later), lays the main page out to the screen and sends
+// Appearing/Disappearing as the Detail page changes.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -70,6 +71,8 @@ namespace DaltaDor.Host
             App = MainThread.Run(() =>
             {
                 var app = new App();
+                // A renderer is made for each element added to the shown app, so it is laid out.
+                app.DescendantAdded += (sender, e) => Enable(e.Element);
                 app.SendStart();
                 Render(app);
                 return app;
@@ -146,14 +149,12 @@ namespace DaltaDor.Host
             }
         }
 
-        private static void Enable(Page page)
+        private static void Enable(Element element)
         {
-            page.IsPlatformEnabled = true;
-            foreach (var child in page.LogicalChildren)
-            {
-                if (child is Page childPage)
-                    Enable(childPage);
-            }
+            if (element is VisualElement visualElement)
+                visualElement.IsPlatformEnabled = true;
+            foreach (var child in element.LogicalChildren)
+                Enable(child);
         }
 
         private static void OnMainPageChanging(object sender, Xamarin.Forms.PropertyChangingEventArgs e)

@@ -215,15 +215,18 @@ namespace DaltaDor.Tests
         }
 
         [Fact]
-        public void ImageViewerZoomAndDoubleTapKeepTheScaleBetweenOneAndThree()
+        public void ImageViewerZoomDoubleTapAndPanKeepThePictureInBounds()
         {
-            using (new AppSession())
+            using (var session = new AppSession())
             {
+                // Shown as the Detail, so that the phone stand-in lays its content out.
                 var page = Phone.MainThread.Run(() => new ImageViewerPage(new ImageViewerViewModel
                 {
                     Word = new Word { OriginalText = "cat", ImageUrl = "cat.png" }
                 }));
+                Phone.MainThread.Run(() => ((FlyoutPage)session.App.MainPage).Detail = new NavigationPage(page));
                 var content = (View)page.Content;
+                AppSession.WaitUntil(() => Phone.MainThread.Run(() => content.Width > 0));
 
                 double Do(Action action)
                 {
@@ -235,10 +238,29 @@ namespace DaltaDor.Tests
                     Do(() => ((IMenuItemController)page.ToolbarItems.Single(item => item.Text == text)).Activate());
                 double DoubleTap() =>
                     Do(() => content.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(content));
+                (double, double) Pan(GestureStatus status, double x = 0, double y = 0) => Phone.MainThread.Run(() =>
+                {
+                    var pan = (IPanGestureController)content.GestureRecognizers.OfType<PanGestureRecognizer>().Single();
+                    if (status == GestureStatus.Running)
+                        pan.SendPan(content, x, y, 1);
+                    else
+                        pan.SendPanCompleted(content, 1);
+                    return (content.TranslationX, content.TranslationY);
+                });
 
                 var zoomIn = Enumerable.Range(0, 9).Select(_ => Toolbar("Zoom In")).ToList();
                 Assert.Equal(new[] { 1.25, 1.5, 1.75, 2, 2.25, 2.5, 2.75, 3, 3 }, zoomIn);
                 Assert.Equal(3, DoubleTap());
+
+                // A pan follows the finger past the edge; on release it is clamped to half of
+                // how far the zoomed content overhangs its laid-out size.
+                var (width, height) = Phone.MainThread.Run(() => (content.Width, content.Height));
+                var clamped = ((3 * width - width) / 2, -(3 * height - height) / 2);
+                Assert.Equal((900, -50), Pan(GestureStatus.Running, 900, -50));
+                Assert.Equal(clamped, Pan(GestureStatus.Completed));
+                // The next pan starts from the clamped place.
+                Assert.Equal((clamped.Item1 - 10, clamped.Item2 + 5), Pan(GestureStatus.Running, -10, 5));
+
                 var zoomOut = Enumerable.Range(0, 9).Select(_ => Toolbar("Zoom Out")).ToList();
                 Assert.Equal(new[] { 2.75, 2.5, 2.25, 2, 1.75, 1.5, 1.25, 1, 1 }, zoomOut);
                 Assert.Equal(1.5, DoubleTap());
