@@ -120,9 +120,10 @@ namespace DaltaDor.Host
             var page = app.MainPage;
             if (page == null)
                 return;
-            Enable(page);
             if (page == _shownPage)
                 return;
+            // The views added from now on are enabled as they are added (DescendantAdded).
+            Enable(page);
 
             if (_shownPage != null)
             {
@@ -174,7 +175,6 @@ namespace DaltaDor.Host
                       : null;
             if (shown == null)
                 return;
-            Enable(shown);
             shown.SendAppearing();
         }
     }
