@@ -252,11 +252,12 @@ namespace DaltaDor.Tests
                 Assert.Equal(new[] { 1.25, 1.5, 1.75, 2, 2.25, 2.5, 2.75, 3, 3 }, zoomIn);
                 Assert.Equal(3, DoubleTap());
 
-                // A pan follows the finger past the edge; on release it is clamped to half of
-                // how far the zoomed content overhangs its laid-out size.
+                // A pan follows the finger from the place the layout restored (0.5, 0.5), past the
+                // edge; on release it is clamped to half of how far the zoomed content overhangs
+                // its laid-out size.
                 var (width, height) = Phone.MainThread.Run(() => (content.Width, content.Height));
                 var clamped = ((3 * width - width) / 2, -(3 * height - height) / 2);
-                Assert.Equal((900, -50), Pan(GestureStatus.Running, 900, -50));
+                Assert.Equal((900.5, -49.5), Pan(GestureStatus.Running, 900, -50));
                 Assert.Equal(clamped, Pan(GestureStatus.Completed));
                 // The next pan starts from the clamped place.
                 Assert.Equal((clamped.Item1 - 10, clamped.Item2 + 5), Pan(GestureStatus.Running, -10, 5));

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using DaltaDor.Core.ViewModels;
 using DaltaDor.Core.Views;
+using DaltaDor.Host;
 using Xamarin.Forms;
 using Xunit;
 
@@ -33,6 +34,11 @@ namespace DaltaDor.Tests
                         AppSession.WaitUntil(() => frame.BackgroundColor == colour, 3000);
                     }
                     return copies;
+                }, step =>
+                {
+                    // The engine itself ignores a tap on an unmarked tile once the step is done.
+                    var unmarked = session.Step.Options.First(option => option.State == WordState.Default);
+                    Phone.MainThread.Run(() => session.Named<ClickOptionGameEngine>("_gameEngine").HandleStep(unmarked));
                 });
 
                 Assert.Equal(49, ((FinishViewModel)session.Page.BindingContext).GameScore);
@@ -108,8 +114,9 @@ namespace DaltaDor.Tests
             }
         }
 
-        // Plays ten steps: start, tap the tiles the step needs, one by one, and go next once done.
-        private static void PlayTenSteps(AppSession session, Func<int, IEnumerable<int>> tilesToTap)
+        // Plays ten steps: start, tap the tiles the step needs, one by one, and once done run
+        // whenDone and go next.
+        private static void PlayTenSteps(AppSession session, Func<int, IEnumerable<int>> tilesToTap, Action<int> whenDone = null)
         {
             for (var step = 0; step < 10; step++)
             {
@@ -123,6 +130,7 @@ namespace DaltaDor.Tests
                 }
                 Assert.Contains("Completed! Go next!", session.Show());
                 Assert.Contains("<app_icon_next>", session.Show());
+                whenDone?.Invoke(step);
                 session.Tap("app_icon_next");
             }
             Assert.IsType<FinishPage>(session.Page);

@@ -171,9 +171,12 @@ namespace DaltaDor.Core.Game
 
         private void TimerOnElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            // Runs on a timer thread; the step's Time property is set from that thread.
+            // Runs on a timer thread; the step's Time property is set from that thread. The step
+            // is read once, since DisposeGame may clear it while a tick runs.
             _seconds++;
-            _currentStep.Time = GetTime();
+            var step = _currentStep;
+            if (step != null)
+                step.Time = GetTime();
         }
 
         private string GetTime()
@@ -226,7 +229,7 @@ namespace DaltaDor.Core.Game
 
         private void UpdateProgress(PuzzleStepViewModel step)
         {
-            // Uses the index before any increment, so the first step shows 0 progress and the last
+            // Uses the current step's index, so the first step shows 0 progress and the last
             // shows (n-1)/n, never 1.
             step.Progress = (double)_currentStepIndex / _stepsCount;
             step.Score = _score;
@@ -238,6 +241,7 @@ namespace DaltaDor.Core.Game
                 return _currentStep;
 
             var step = CreateStep();
+            _currentStepIndex = stepIndex;
             // Shown as one-based, for example "1/5" for index 0; this replaces the zero-based text
             // set in CreateStep.
             var stepDescription = $"{stepIndex + 1}/{_stepsCount}";
@@ -249,7 +253,6 @@ namespace DaltaDor.Core.Game
             step.Puzzle.InitItems();
 
             _currentStep = step;
-            _currentStepIndex = stepIndex;
             _currentStep.Time = GetTime();
             
             GC.Collect();

@@ -120,7 +120,9 @@ namespace DaltaDor.Core.ViewModels
 		private void TimerOnElapsed(object sender, System.Timers.ElapsedEventArgs e)
 		{
 			_seconds++;
-			_currentStep.Time = GetTime();
+			var step = _currentStep;
+			if (step != null)
+				step.Time = GetTime();
 		}
 
 		private string GetTime()
@@ -279,7 +281,7 @@ namespace DaltaDor.Core.ViewModels
 			for (var i = 0; i < size; ++i)
 			{
 				var random = new Random(Guid.NewGuid().GetHashCode());
-				var randomIndex = random.Next(0, options.Count - 1);
+				var randomIndex = random.Next(0, options.Count);
 				var tmp = options[i];
 				options[i] = options[randomIndex];
 				options[randomIndex] = tmp;

@@ -59,8 +59,9 @@ namespace DaltaDor.Core.ViewModels
 
 		public void HandleStep(object selectedItem)
 		{
-			// Taps count only while a step is running, not before Start or during a pause.
-			if (_currentStep.IsAnswered || _currentStep.State == StepState.New || _currentStep.State == StepState.Paused)
+			// Taps count only while a step is running, not before Start, during a pause or after
+			// the step has finished.
+			if (_currentStep.IsAnswered || _currentStep.State == StepState.New || _currentStep.State == StepState.Paused || _currentStep.State == StepState.Finished)
 				return;
 
 			var option = (selectedItem as OptionViewModel);
@@ -201,7 +202,9 @@ namespace DaltaDor.Core.ViewModels
 		private void TimerOnElapsed(object sender, System.Timers.ElapsedEventArgs e)
 		{
 			_seconds++;
-			_currentStep.Time = GetTime();
+			var step = _currentStep;
+			if (step != null)
+				step.Time = GetTime();
 		}
 
 		private string GetTime()
@@ -397,11 +400,11 @@ namespace DaltaDor.Core.ViewModels
 
 		private void MixItems<T>(IList<T> options, int maxValue = 40)
 		{
-			var size = Math.Min(options.Count, 20);
+			var size = Math.Min(options.Count, maxValue);
 			for (var i = 0; i < size; ++i)
 			{
 				var random = new Random(Guid.NewGuid().GetHashCode());
-				var randomIndex = random.Next(0, options.Count - 1);
+				var randomIndex = random.Next(0, options.Count);
 				var tmp = options[i];
 				options[i] = options[randomIndex];
 				options[randomIndex] = tmp;

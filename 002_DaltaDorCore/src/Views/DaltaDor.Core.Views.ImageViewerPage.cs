@@ -49,8 +49,8 @@ namespace DaltaDor.Core.Views
 		    Content.ScaleTo(1, 250, Easing.CubicInOut);
 		    Content.TranslateTo(0.5, 0.5, 250, Easing.CubicInOut);
 
-		    Content.TranslationX = 0.5;
-		    Content.TranslationY = 0.5;
+		    Content.TranslationX = _x = 0.5;
+		    Content.TranslationY = _y = 0.5;
 
             Content.AnchorX = 0.5;
 		    Content.AnchorY = 0.5;
